@@ -156,7 +156,9 @@ Usage: {0} [options] InputData.txt Template.pdf Output.pdf
             List<string> fields_list = new List<string>();
 
             PdfFormWidget formWidget = doc.Form as PdfFormWidget;
-            for (int i = 0; i < formWidget.FieldsWidget.List.Count; i++)
+            // A template without a form has no fields: every data name is reported below and the
+            // PDF is still saved.
+            for (int i = 0; formWidget != null && i < formWidget.FieldsWidget.List.Count; i++)
             {
                 PdfField field = (formWidget.FieldsWidget.List[i] as PdfField);
                 fields_list.Add(field.Name);
