@@ -136,15 +136,15 @@ Usage: {0} [options] InputData.txt Template.pdf Output.pdf
                 if (line.Length == 0)
                     continue;
 
-                string[] hd = line.Split('\t');
+                string[] parts = line.Split('\t');
 
                 // A line needs exactly one tab. A value containing a tab, or a line without one,
                 // is skipped with a warning. A repeated field name keeps the value from its last
                 // line.
-                if (hd.Length != 2)
+                if (parts.Length != 2)
                     Log("WARNING: Line didn't split nicely!" + Environment.NewLine + ">" + line + "<");
                 else
-                    dic[hd[0]] = hd[1];
+                    dic[parts[0]] = parts[1];
 
             }
             reader.Close();
