@@ -126,7 +126,7 @@ Usage: {0} [options] InputData.txt Template.pdf Output.pdf
             Dictionary<string, string> dic = new Dictionary<string, string>();
 
             // expect first line to be headers ex: Field name   Output
-            string headerLine = reader.ReadLine();
+            reader.ReadLine();
             while (!reader.EndOfStream)
             {
                 string line = reader.ReadLine();
